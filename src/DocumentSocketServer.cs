@@ -199,7 +199,8 @@ public class DocumentSocketServer
         {
             ApplicationLog.WriteDebug(new Exception(data.ToString()));
         };
-        _server.AddWebSocketService<DocumentExtension>("/socket");
+        // Web pages send their http(s) Origin; the browser extension sends its own, and local programs none.
+        _server.AddWebSocketService<DocumentExtension>("/socket", extension => extension.OriginValidator = origin => origin == null || origin.Split("://")[0].EndsWith("-extension"));
         
         _server.Start();
     }

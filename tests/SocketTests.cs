@@ -31,9 +31,13 @@ public class SocketTests
     }
 
     // Sends once the server has opened the session, and keeps the socket open until the message is seen.
-    private static async Task Send(string json, Func<bool> seen)
+    private static async Task Send(string json, Func<bool> seen, string origin = null)
     {
         using var client = new ClientWebSocket();
+        if (origin != null)
+        {
+            client.Options.SetRequestHeader("Origin", origin);
+        }
         await client.ConnectAsync(new Uri("ws://127.0.0.1:50123/socket"), CancellationToken.None);
         await Task.Delay(200);
         await client.SendAsync(Encoding.UTF8.GetBytes(json), WebSocketMessageType.Text, true, CancellationToken.None);
@@ -47,7 +51,10 @@ public class SocketTests
     [Fact]
     public async Task UrlMessageGivesLinkOfActiveProcess()
     {
-        await Send("{\"ProcessName\":\"firefox\",\"ProcessId\":1001,\"Url\":\"https://example.org/a/b\",\"Title\":\"B\"}", () => GetDocument("firefox", 1001) != null);
+        await Send("{\"ProcessName\":\"firefox\",\"ProcessId\":1001,\"Url\":\"https://example.org/a/b\",\"Title\":\"B\"}", () => GetDocument("firefox", 1001) != null, "moz-extension://4b1d");
+        // A web page on the same machine may connect too; its message must not reach the tracker.
+        await Assert.ThrowsAsync<WebSocketException>(() => Send("{\"ProcessName\":\"firefox\",\"ProcessId\":1009,\"Url\":\"https://example.net\"}", () => GetDocument("firefox", 1009) != null, "https://example.net"));
+        Assert.Null(GetDocument("firefox", 1009));
 
         DocumentInfo document = GetDocument("firefox", 1001);
         Assert.NotNull(document);
