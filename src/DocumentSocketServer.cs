@@ -42,12 +42,7 @@ public class DocumentSocketServer
         _port = 50123;
         TimeSpan? maxAge = TimeSpan.FromMinutes(2);
         
-        void Func()
-        {
-            DocumentCacheById = new LruCache<int?, BrowserMessage>(maxDocuments, maxAge, null, null, null, false);
-        }
-
-        Func();
+        DocumentCacheById = new LruCache<int?, BrowserMessage>(maxDocuments, maxAge, null, null, null, false);
 
         #endregion
 
@@ -56,31 +51,19 @@ public class DocumentSocketServer
         maxDocuments = null;
         maxAge = TimeSpan.FromMinutes(2);
         
-        void Func1()
+        var timer = new Timer
         {
-            var timer = new Timer
-            {
-                AutoReset = true, // The timer will raise the event each time the interval elapses
-                Interval = 60000 // 60 seconds
-            };
-            timer.Elapsed += StartServer;
-            timer.Start();
-        }
-
-        Func1();
+            AutoReset = true, // The timer will raise the event each time the interval elapses
+            Interval = 60000 // 60 seconds
+        };
+        timer.Elapsed += StartServer;
+        timer.Start();
 
         #endregion
 
-        void Func2()
-        {
-            DocumentCacheByProcessName = new LruCache<string, BrowserMessage>(maxDocuments, maxAge, null, null, null, false);
-        }
-
-        Func2();
-
+        DocumentCacheByProcessName = new LruCache<string, BrowserMessage>(maxDocuments, maxAge, null, null, null, false);
 
         StartServer();
-        return;
     }
 
     public static DocumentInfo GetDocument(string processName, int? processId)
