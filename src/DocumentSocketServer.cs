@@ -154,15 +154,15 @@ public class DocumentSocketServer
 
     private static BrowserMessage? FindMessage(string processName, int? processId)
     {
-        if (DocumentCacheById.GetValueOrDefault(processId) is { } document)
+        if (DocumentCacheById.GetValueOrDefault(processId) is { } documentById)
         {
-            return document;
+            return documentById;
         }
 
         var name = _mapProcessNames.GetValueOrDefault(processName.ToLower())?.ToLower() ?? processName.ToLower();
-        if (DocumentCacheByProcessName.GetValueOrDefault(name) is { } document1)
+        if (DocumentCacheByProcessName.GetValueOrDefault(name) is { } documentByName)
         {
-            return document1;
+            return documentByName;
         }
 
         return null;
