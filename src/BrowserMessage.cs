@@ -1,8 +1,3 @@
-using System.Net.Sockets;
-using Newtonsoft.Json;
-using WebSocketSharp;
-using WebSocketSharp.Server;
-
 namespace Plugins.Socket;
 
 public class BrowserMessage

@@ -6,8 +6,6 @@ using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.Logging;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
-using Newtonsoft.Json;
-using WebSocketSharp;
 using WebSocketSharp.Server;
 using Timer = System.Timers.Timer;
 
